@@ -26,8 +26,6 @@ namespace HoureiDeck.Tests
 
         private static TextBox AddressBox(BrowserPane pane) => Ui.Descendants(pane).OfType<TextBox>().First(t => !(t.Parent is WebView2));
 
-        private static void Press(BrowserPane pane, string button) => Ui.Descendants(pane).OfType<Button>().Single(b => b.Text == button).PerformClick();
-
         private static string TempFile(string extension)
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + " page" + extension);
@@ -49,11 +47,11 @@ namespace HoureiDeck.Tests
 
             string txt = TempFile(".txt");
             box.Text = txt;
-            Press(pane, "移動");
+            Ui.Press(pane, "移動");
             Assert.Equal(new Uri(txt).ToString(), pane.CurrentUrl);
 
             box.Text = "  ";
-            Press(pane, "移動");
+            Ui.Press(pane, "移動");
             Assert.Equal(new Uri(txt).ToString(), pane.CurrentUrl);
         });
 
@@ -64,7 +62,7 @@ namespace HoureiDeck.Tests
             using var host = new Form();
             var pane = ShowPane(host, () => defaultUrl);
             defaultUrl = "https://second.example/";
-            Press(pane, "法令読み込み");
+            Ui.Press(pane, "法令読み込み");
             Assert.Equal("https://second.example/", pane.CurrentUrl);
         });
 
@@ -76,12 +74,12 @@ namespace HoureiDeck.Tests
             pane.Navigate("https://a.example/");
             pane.Navigate("https://b.example/");
 
-            Press(pane, "←");
+            Ui.Press(pane, "←");
             Assert.Equal("https://a.example/", pane.CurrentUrl);
-            Press(pane, "←");
+            Ui.Press(pane, "←");
             Assert.Equal(StartUrl, pane.CurrentUrl);
             Assert.Equal(StartUrl, AddressBox(pane).Text);
-            Press(pane, "→");
+            Ui.Press(pane, "→");
             Assert.Equal("https://a.example/", pane.CurrentUrl);
         });
 
@@ -136,7 +134,7 @@ namespace HoureiDeck.Tests
 
             pane.Navigate("https://long.example/", 300);
             Assert.Equal(300, pane.GetScrollYAsync().Result);
-            Press(pane, "←");
+            Ui.Press(pane, "←");
             Assert.Equal(StartUrl, pane.CurrentUrl);
         });
     }

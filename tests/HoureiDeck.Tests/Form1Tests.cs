@@ -185,7 +185,7 @@ namespace HoureiDeck.Tests
 
             foreach (var pane in Ui.AllPanes(form))
             {
-                Ui.Descendants(pane).OfType<Button>().Single(b => b.Text == "法令読み込み").PerformClick();
+                Ui.Press(pane, "法令読み込み");
                 Assert.Equal("https://law.example/", pane.CurrentUrl);
             }
         });
@@ -199,7 +199,7 @@ namespace HoureiDeck.Tests
             {
                 text = Find<TextBox>(d).Text;
                 link = Find<LinkLabel>(d).Text;
-                Ui.Descendants(d).OfType<Button>().Single(b => b.Text == "閉じる").PerformClick();
+                Ui.Press(d, "閉じる");
             }))
             {
                 Ui.Menu(form, "ヘルプ", "操作説明").PerformClick();

@@ -80,6 +80,8 @@ namespace HoureiDeck.Tests
         public static IEnumerable<Control> Descendants(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
+        public static void Press(Control parent, string button) => Descendants(parent).OfType<Button>().Single(b => b.Text == button).PerformClick();
+
         /// <summary>
         /// The panes the layout shows, row by row and left to right.
         /// </summary>
