@@ -38,14 +38,14 @@ namespace HoureiDeck
 
             Button btnBack = new Button { Text = "←", Width = 28, Dock = DockStyle.Left };
             Button btnForward = new Button { Text = "→", Width = 28, Dock = DockStyle.Left };
-            Button btnLeigi = new Button { Text = "法令読み込み", Width = 90, Dock = DockStyle.Right, BackColor = Color.AliceBlue };
+            Button btnLoadLaw = new Button { Text = "法令読み込み", Width = 90, Dock = DockStyle.Right, BackColor = Color.AliceBlue };
             Button btnGo = new Button { Text = "移動", Width = 45, Dock = DockStyle.Right };
             _txtUrl = new TextBox { Dock = DockStyle.Fill, AllowDrop = true };
 
             btnBack.Click += (s, e) => { if (_webView.CanGoBack) _webView.GoBack(); };
             btnForward.Click += (s, e) => { if (_webView.CanGoForward) _webView.GoForward(); };
             btnGo.Click += (s, e) => Navigate(_txtUrl.Text);
-            btnLeigi.Click += (s, e) => Navigate(_getDefaultUrl());
+            btnLoadLaw.Click += (s, e) => Navigate(_getDefaultUrl());
             _txtUrl.KeyDown += (s, e) =>
             {
                 if (e.KeyCode == Keys.Enter)
@@ -68,7 +68,7 @@ namespace HoureiDeck
             // leave; Back is added last and ends up leftmost.
             pnlTop.Controls.Add(_txtUrl);
             pnlTop.Controls.Add(btnGo);
-            pnlTop.Controls.Add(btnLeigi);
+            pnlTop.Controls.Add(btnLoadLaw);
             pnlTop.Controls.Add(btnForward);
             pnlTop.Controls.Add(btnBack);
 
