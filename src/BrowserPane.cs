@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 
 namespace HoureiDeck
@@ -180,8 +179,7 @@ namespace HoureiDeck
         private void OpenLocalFile(string filePath)
         {
             // Converts a local path to an escaped file URI, so a space becomes %20.
-            string url = new Uri(filePath).AbsoluteUri;
-            Navigate(url, 0);
+            Navigate(new Uri(filePath).AbsoluteUri, 0);
         }
 
         public void Navigate(string url, int scrollY = 0)

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Microsoft.Web.WebView2.Core;
 
 namespace HoureiDeck
 {
@@ -415,8 +414,7 @@ namespace HoureiDeck
             foreach (var pane in _panes)
             {
                 urls.Add(pane.CurrentUrl);
-                int scrollY = await pane.GetScrollYAsync();
-                scrollPositions.Add(scrollY);
+                scrollPositions.Add(await pane.GetScrollYAsync());
             }
 
             return new WorkspaceState
